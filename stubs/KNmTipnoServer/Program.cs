@@ -27,6 +27,8 @@ namespace KNmTipnoServer
             object[] array = value as object[];
             if (array != null)
                 return "{" + string.Join(", ", array.Select(Show)) + "}";
+            if (value is string)
+                return "\"" + value + "\"";
             return value == null ? "null" : value.ToString();
         }
 
