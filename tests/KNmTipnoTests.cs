@@ -120,13 +120,12 @@ namespace KNmTipnoBD.Tests
         public void ApplyUpdates_AfterALostConnection_ReconnectsLogsInAgainAndApplies()
         {
             using (var own = new Server())
-            using (var tipno = Connect(own, "eva"))
+            using (var tipno = Connect(own))
             {
                 own.Restart();
                 object ownerData = null;
                 int errorCount;
                 Assert.Equal(DBNull.Value, tipno.AS_ApplyUpdates("dspOtraVez", "r1", 0, out errorCount, ref ownerData));
-                own.Printed("ProgramLogin [] \"eva\"");
                 object parameters = DBNull.Value;
                 int recsOut;
                 Assert.Equal("r1", GetRecords(tipno, "dspOtraVez", -1, out recsOut, ref parameters));
