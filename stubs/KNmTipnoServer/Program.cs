@@ -111,8 +111,8 @@ namespace KNmTipnoServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Call("ProgramLogin", pDataIN.Length > 0 ? pDataIN[0] : null);
             string name = pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
+            Call("ProgramLogin", name);
             string password = pDataIN.Length > 1 ? Convert.ToString(pDataIN[1]) : "";
             if (name == "" || password == "")
             {
