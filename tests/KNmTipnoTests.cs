@@ -15,13 +15,13 @@ namespace KNmTipnoBD.Tests
         }
 
         /// <summary>What the COM client does first: Set_Appserver, then ProgramLogin.</summary>
-        private static KNmTipno Connect(Server server, string user = "ana")
+        private static KNmTipno Connect(Server server)
         {
             var tipno = new KNmTipno();
             tipno.Set_Appserver("localhost", server.Port);
             object dataOut;
             string error;
-            Assert.Equal(0, tipno.ProgramLogin(new object[] { user, "secreto" }, out dataOut, out error));
+            Assert.Equal(0, tipno.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             return tipno;
         }
 
@@ -175,20 +175,20 @@ namespace KNmTipnoBD.Tests
         [Fact]
         public void DbNullArguments_AreSentAsOneEmptyString()
         {
-            using (var tipno = Connect(server, "nulo"))
+            using (var tipno = Connect(server))
             {
                 Apply(tipno, "dspNulo", "r1");
                 object parameters = DBNull.Value;
                 int recsOut;
                 GetRecords(tipno, "dspNulo", -1, out recsOut, ref parameters);
                 Assert.Equal("", parameters);
-                server.Printed("AS_GetRecords [nulo] \"dspNulo\" -1 0 \"\" {\"\"}");
+                server.Printed("AS_GetRecords [ana] \"dspNulo\" -1 0 \"\" {\"\"}");
                 parameters = new object[] { "x" };
                 GetRecords(tipno, "dspNulo", -1, out recsOut, ref parameters);
                 Assert.Equal("", parameters);
-                server.Printed("AS_GetRecords [nulo] \"dspNulo\" -1 0 \"\" {\"x\"}");
+                server.Printed("AS_GetRecords [ana] \"dspNulo\" -1 0 \"\" {\"x\"}");
                 Assert.Equal("", tipno.AS_DataRequest("dspNulo", DBNull.Value));
-                server.Printed("AS_DataRequest [nulo] \"dspNulo\" {\"\"}");
+                server.Printed("AS_DataRequest [ana] \"dspNulo\" {\"\"}");
                 object dataOut;
                 Assert.Equal(0, tipno.Generic(DBNull.Value, out dataOut));
                 Assert.Equal(new object[] { "" }, dataOut);
