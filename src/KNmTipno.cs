@@ -4,7 +4,6 @@ using System;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
 using KactusDiscovery;
-using System.Xml.Serialization;
 using KNmTipnoBD.ServiceReference;
 
 namespace KNmTipnoBD
@@ -221,7 +220,7 @@ namespace KNmTipnoBD
         {
             try
             {
-                return com.AS_GetProviderNames(); ;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -230,7 +229,7 @@ namespace KNmTipnoBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames(); ;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException ex)
             {
