@@ -85,7 +85,7 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // The call is retried exactly once, after reconnecting. A second communication
                 // failure or timeout raised here is not caught by the sibling handlers and reaches
@@ -101,7 +101,7 @@ namespace KNmTipnoBD
                     return var;
                 }
             }
-            catch (System.TimeoutException efe)
+            catch (System.TimeoutException)
             {
                 // A timeout is retried as well. The first attempt may already have applied the
                 // delta on the server, so the retry can apply the same updates twice.
@@ -156,14 +156,14 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object lobj_var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 Params = "";
                 return lobj_var;
             }
-            catch (System.TimeoutException efe)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object lobj_var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
@@ -198,7 +198,7 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, param);
@@ -226,7 +226,7 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -253,7 +253,7 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -279,7 +279,7 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -554,7 +554,7 @@ namespace KNmTipnoBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // EjecutarSQL is retried after a reconnect, so a statement that reached the server
                 // before the connection dropped can run twice.
@@ -565,7 +565,7 @@ namespace KNmTipnoBD
                 pDataOUT = param1;
                 return valor;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object[] param = (object[])pDataIN;
