@@ -69,8 +69,8 @@ namespace KNmTipnoBD
         {
             try
             {
-                object var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     // A null result is returned as DBNull, which COM clients receive as a Null
                     // variant rather than an empty one.
@@ -78,7 +78,7 @@ namespace KNmTipnoBD
                 }
                 else
                 {
-                    return var;
+                    return result;
                 }
             }
             catch (FaultException ex)
@@ -91,14 +91,14 @@ namespace KNmTipnoBD
                 // failure or timeout raised here is not caught by the sibling handlers and reaches
                 // the COM client as a plain .NET exception.
                 InicializaServer();
-                object var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return var;
+                    return result;
                 }
             }
             catch (System.TimeoutException)
@@ -106,14 +106,14 @@ namespace KNmTipnoBD
                 // A timeout is retried as well. The first attempt may already have applied the
                 // delta on the server, so the retry can apply the same updates twice.
                 InicializaServer();
-                object var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return var;
+                    return result;
                 }
             }
             catch (Exception ex)
