@@ -145,8 +145,7 @@ namespace KNmTipnoBD
             }
             try
             {
-                object lobj_var;
-                lobj_var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                object lobj_var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 // Params is cleared after the call, so the client never gets back values the
                 // server may have written into the array.
                 Params = "";
@@ -341,7 +340,7 @@ namespace KNmTipnoBD
                 // credentials even if this login fails.
                 g_data_in = p_data_in;
                 object[] param1 = (object[])p_data_in;
-                object[] param2 = new object[] { };
+                object[] param2;
                 int valor = com.ProgramLogin(param1, out param2, out p_txtError);
                 p_data_out = param2;
                 return valor;
@@ -386,7 +385,7 @@ namespace KNmTipnoBD
                 param = (object[])pDataIN;
             try
             {
-                object[] param2 = new object[] { };
+                object[] param2;
                 int valor = com.Generic(param, out param2);
                 pDataOUT = param2;
                 return valor;
@@ -465,7 +464,7 @@ namespace KNmTipnoBD
             try
             {
                 object[] param = (object[])pArrPrograma;
-                object[] param1 = new object[] { };
+                object[] param1;
                 com.BuscarPathProgramaArreglo(param, pStParams, pStTipUsua, pStCodUsua, out param1);
                 pDataOUT = param1;
             }
@@ -494,8 +493,7 @@ namespace KNmTipnoBD
             {
                 object[] param = (object[])pDataIN;
 
-                int valor = com.GenerarRMT(param);
-                return valor;
+                return com.GenerarRMT(param);
             }
             catch (FaultException ex)
             {
@@ -545,7 +543,7 @@ namespace KNmTipnoBD
             try
             {
                 object[] param = (object[])pDataIN;
-                object[] param1 = new object[] { };
+                object[] param1;
                 int valor = com.EjecutarSQL(param, out param1, out pStError);
                 pDataOUT = param1;
                 return valor;
@@ -560,7 +558,7 @@ namespace KNmTipnoBD
                 // before the connection dropped can run twice.
                 InicializaServer();
                 object[] param = (object[])pDataIN;
-                object[] param1 = new object[] { };
+                object[] param1;
                 int valor = com.EjecutarSQL(param, out param1, out pStError);
                 pDataOUT = param1;
                 return valor;
@@ -569,7 +567,7 @@ namespace KNmTipnoBD
             {
                 InicializaServer();
                 object[] param = (object[])pDataIN;
-                object[] param1 = new object[] { };
+                object[] param1;
                 int valor = com.EjecutarSQL(param, out param1, out pStError);
                 pDataOUT = param1;
                 return valor;
